@@ -1,0 +1,78 @@
+using System.IO;
+using System.Globalization;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System;
+using Calnorel.AlcoAgent.Common;
+using Microsoft.Extensions.Options;
+
+namespace Calnorel.AlcoAgent.Proxy.Services;
+
+public class LogCleaningServices
+{
+    private ConfigurationStoragesData storagesData;
+    private readonly string currentPath = AppDomain.CurrentDomain.BaseDirectory + $"\\Log.txt";
+    public LogCleaningServices(IOptions<ConfigurationStoragesData> storages)
+    {
+        storagesData = storages.Value;
+    }
+
+    //Метод GetAllStrings возвращает лист строк
+    public async Task<List<string>> GetAllStrings()
+    {
+        List<string> resultList = new List<string>();
+        int counter = 0;
+        // Text from '#' onward is dropped and the rest trimmed. For example, "a # b" gives "a". A
+        // line starting with '#' is skipped. Lines without '#' are kept untrimmed.
+        string[] arrayList = await File.ReadAllLinesAsync(currentPath);
+
+        foreach (var item in arrayList)
+        {
+            if (!item.Contains("#"))
+            {
+                resultList.Add(item);
+            }
+            else
+            {
+                string strLooked = "#";
+                int po = 0;
+                po = item.IndexOf(strLooked);
+                string result = item.Remove(po);
+
+                if (!string.IsNullOrEmpty(result))
+                {
+                    string result1 = result.Trim();
+                    resultList.Add(result1);
+                }
+            }
+            counter++;
+        }
+        return resultList;
+    }
+
+    // Метод DeleteAllLines Удаляет строки по текущему времени минус срок хранения логов
+    public async Task DeleteAllLines(DateTime currentTime)
+    {
+        // The file is emptied before the kept lines are rewritten. If parsing throws part way, the
+        // file stays empty.
+        string[] lines = await File.ReadAllLinesAsync(currentPath);
+        await File.WriteAllTextAsync(currentPath, string.Empty);
+
+        List<string> toWriteLines = new List<string>();
+        foreach (string line in lines)
+        {
+            string datelog = line.Split('/')[0]; // получаем дату из файла 
+            string datelog1 = datelog.Trim(); // очищаем от пробелов пр. функции
+            // Every line must begin with the stamp written by LogService.WriteAsync, or ParseExact
+            // throws FormatException.
+            DateTime dateLogCurrent = DateTime.ParseExact(datelog1, "yyyy-MM-dd-HH-mm-ss", CultureInfo.InvariantCulture);  //десериализуем в DATETIME
+            // With LogPeriod 7, a line is kept only if stamped after midnight seven days back.
+            if (dateLogCurrent > currentTime.AddDays(-storagesData.LogPeriod))
+            {
+                toWriteLines.Add(line);
+            }
+        }
+        await File.WriteAllLinesAsync(currentPath, toWriteLines);
+    }
+    
+}
