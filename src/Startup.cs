@@ -104,16 +104,16 @@ namespace Calnorel.AlcoAgent.Proxy
                 app.UseHsts();
             }
 
-            // This runs before routing so that proxied traffic is intercepted before any
-            // controller matching.
-            app.UseUtmProxy();
-
             app.UseRouting();
 
             app.UseEndpoints(endpoints =>
             {
                 endpoints.MapControllers();
             });
+
+            // This runs after the endpoints, so a request that matches a controller is answered
+            // by it and every other request is forwarded to UTM.
+            app.UseUtmProxy();
         }
     }
 }

@@ -258,8 +258,8 @@ namespace Calnorel.AlcoAgent.Proxy.Domain
             // records are removed before log lines.
             DateTime currentDate = DateTime.Now.Date;
 
-            await storageService.DeleteAllRecords(currentDate, storagePeriod);
-            await logService.DeleteAllLines(currentDate, logPeriod);
+            await storageService.DeleteAllRecords(currentDate);
+            await logService.DeleteAllLines(currentDate);
         }
     }
 

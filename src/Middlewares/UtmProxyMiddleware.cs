@@ -12,8 +12,8 @@ using Calnorel.AlcoAgent.Common;
 namespace Calnorel.AlcoAgent.Proxy.Middlewares
 {
     /// <summary>
-    /// Terminal middleware. It never calls the next delegate, so every request that reaches it is
-    /// forwarded to the target host.
+    /// Terminal middleware. It never calls the next delegate, so every request that reaches it,
+    /// that is every request no controller answered, is forwarded to the target host.
     /// </summary>
     public class UtmProxyMiddleware
     {
@@ -87,7 +87,8 @@ namespace Calnorel.AlcoAgent.Proxy.Middlewares
     }
 
     /// <summary>
-    /// Registers the proxy in the pipeline. Anything registered after it never runs.
+    /// Registers the proxy in the pipeline, after the endpoints. Anything registered after it never
+    /// runs.
     /// </summary>
     public static class UtmProxyMiddlewareExtensions
     {

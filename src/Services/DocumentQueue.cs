@@ -37,7 +37,7 @@ namespace Calnorel.AlcoAgent.Proxy.Services
 
                 // The file is written outside any database transaction, so if AddAsync fails an
                 // orphan file remains.
-                var savedFile = await _fileStorage.SaveAsync(stream);
+                var savedFile = await _fileStorage.SaveAsync(stream, true);
                 var filename = Path.GetFileName(savedFile);
 
                 document.FileName = filename;

@@ -86,6 +86,7 @@ internal class DocumentQueueWatcher : IDocumentQueueWatcher
             while (await _queue.GetNextAsync(cancellationToken) is var (stream, queuedDocument))
             {
                 await _dispatcher.DispatchAsync(stream, queuedDocument.EgaisDocumentType, queuedDocument, cancellationToken);
+                await _queue.DequeueAsync(queuedDocument.FileName);
             }
         }
         catch (Exception e) when (e is HttpRequestException or InvalidOperationException)

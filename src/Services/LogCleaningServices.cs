@@ -11,7 +11,7 @@ namespace Calnorel.AlcoAgent.Proxy.Services;
 public class LogCleaningServices
 {
     private ConfigurationStoragesData storagesData;
-    private readonly string currentPath = AppDomain.CurrentDomain.BaseDirectory + $"\\Log.txt";
+    private readonly string currentPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log.txt");
     public LogCleaningServices(IOptions<ConfigurationStoragesData> storages)
     {
         storagesData = storages.Value;

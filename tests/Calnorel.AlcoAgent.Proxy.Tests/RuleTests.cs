@@ -1,0 +1,101 @@
+using System.Net;
+using System.Text;
+using Calnorel.AlcoAgent.Proxy.Contracts;
+using Calnorel.AlcoAgent.Proxy.Contracts.DocumentDetection;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Calnorel.AlcoAgent.Proxy.Tests;
+
+/// <summary>
+/// The rules the jobs rest on, through the classes as Startup's service provider creates them.
+/// </summary>
+public class RuleTests
+{
+    [Fact]
+    public async Task Recognition_FillsPropertiesNamedByPattern_AndRewindsStream()
+    {
+        await using var agent = await Agent.StartAsync();
+        using var scope = agent.Host.Services.CreateScope();
+        var detector = scope.ServiceProvider.GetRequiredService<IDocumentDetector>();
+
+        using var wayBill = new MemoryStream(Encoding.UTF8.GetBytes(Agent.WayBill));
+        var result = await detector.DetectTypeAsync(new Uri("http://127.0.0.1/opt/out/WayBill_v4/5"), wayBill);
+        Assert.True(result.IsSuccess);
+        Assert.Equal(("WayBill_v4", 5, "WB-1", "2026-12-01", (string)null),
+            (result.EgaisDocumentType, result.UtmDocumentNumber, result.id, result.date, result.wbregid));
+        Assert.Equal(0, wayBill.Position);
+
+        using var regInfo = new MemoryStream(Encoding.UTF8.GetBytes(Agent.RegInfo));
+        result = await detector.DetectTypeAsync(new Uri("http://127.0.0.1/opt/out/FORM2REGINFO/6"), regInfo);
+        Assert.Equal(("FORM2REGINFO", (string)null, (string)null, "TTN-1"), (result.EgaisDocumentType, result.id, result.date, result.wbregid));
+        Assert.Equal(0, regInfo.Position);
+    }
+
+    [Fact]
+    public async Task Queue_SkipsAcceptedDuplicates_AndGivesOldestNotAccepted()
+    {
+        await using var agent = await Agent.StartAsync();
+        using var scope = agent.Host.Services.CreateScope();
+        var queue = scope.ServiceProvider.GetRequiredService<IDocumentQueue>();
+        var repository = scope.ServiceProvider.GetRequiredService<IDocumentQueueRepository>();
+        var type = new DocumentTypeInfo("application/xml", "WayBill_v4", true);
+        Task Enqueue(string id) => queue.EnqueueAsync(new MemoryStream(Encoding.UTF8.GetBytes(id)), type,
+            new DocumentDetectionResult { id = id, date = "2026-12-01", wbregid = "TTN-" + id });
+
+        await Enqueue("A");
+        await Enqueue("B");
+        var first = (await queue.GetNextAsync(CancellationToken.None)).Value;
+        Assert.Equal("A", first.document.ID);
+        using (var reader = new StreamReader(first.stream)) { Assert.Equal("A", reader.ReadToEnd()); }
+        await repository.UpdateServerResponse(first.document);
+
+        await Enqueue("A"); // matches an accepted row: not queued again
+        await Enqueue("B"); // matches a row not yet accepted: queued
+        var rows = agent.Rows();
+        Assert.Equal(new[] { "A", "B", "B" }, rows.Select(row => row.ID));
+
+        foreach (var row in rows.Skip(1))
+        {
+            var next = (await queue.GetNextAsync(CancellationToken.None)).Value;
+            next.stream.Dispose();
+            Assert.Equal(row.FileName, next.document.FileName);
+            await repository.UpdateServerResponse(next.document);
+        }
+        Assert.Null(await queue.GetNextAsync(CancellationToken.None));
+    }
+
+    [Fact]
+    public async Task FailedSend_KeepsDocumentQueued_UntilNextSignal()
+    {
+        var exceptionFile = Agent.LogFile("Exception.txt");
+        var before = File.Exists(exceptionFile) ? File.ReadAllText(exceptionFile).Length : 0;
+        await using var agent = await Agent.StartAsync(monitoringUp: false);
+
+        await agent.Client.GetStringAsync("/opt/out/WayBill_v4/1");
+
+        Assert.True(await Agent.WaitFor(() =>
+            File.Exists(exceptionFile) && File.ReadAllText(exceptionFile)[before..].Contains($"127.0.0.1:{agent.MonitoringPort}")));
+        Assert.NotEqual(200, agent.Rows().Single().ServerResponse);
+
+        agent.StartMonitoring();
+        agent.Host.Services.GetRequiredService<IDocumentQueueWatcherSignal>().Set();
+        Assert.True(await Agent.WaitFor(() => agent.Received.Contains(Agent.WayBill)));
+        Assert.True(await Agent.WaitFor(() => agent.Rows().Single().ServerResponse == 200));
+    }
+
+    [Fact]
+    public async Task Headers_ChunkedAnswerNotCopied_RequestHeadersSplitBetweenMessageAndContent()
+    {
+        await using var agent = await Agent.StartAsync();
+        var request = new HttpRequestMessage(HttpMethod.Post, "/chunked/in") { Content = new StringContent("body") };
+        request.Headers.Add("X-Test", "header");
+
+        var answer = await agent.Client.SendAsync(request);
+
+        Assert.Equal(HttpStatusCode.Created, answer.StatusCode);
+        Assert.Equal("stored", await answer.Content.ReadAsStringAsync());
+        var received = agent.UtmRequests.Single();
+        Assert.Equal(("header", 4L, "body"), (received.Header, received.ContentLength, received.Body));
+    }
+}
