@@ -53,13 +53,16 @@ public sealed class LoopbackServer : IAsyncDisposable
 public sealed class Agent : IAsyncDisposable
 {
     public const string WayBill = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ns:Documents xmlns:ns=\"urn:ns\" xmlns:wb=\"urn:wb\"><ns:Document><wb:Header><wb:NUMBER>WB-1</wb:NUMBER><wb:Date>2026-12-01</wb:Date></wb:Header></ns:Document></ns:Documents>";
+    public const string NotFound = "<error>not found</error>";
     public const string RegInfo = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ns:Documents xmlns:ns=\"urn:ns\" xmlns:wbr=\"urn:wbr\"><wbr:Header><wbr:WBRegId>TTN-1</wbr:WBRegId></wbr:Header></ns:Documents>";
 
-    // UTM's documents; "/chunked" paths are answered without Content-Length.
+    // UTM's documents; "/chunked" paths are answered without Content-Length, "/untyped" ones
+    // without Content-Type.
     private static readonly Dictionary<string, string> Documents = new()
     {
         ["/opt/out/WayBill_v4/1"] = WayBill,
         ["/opt/out/WayBill_v4"] = WayBill,
+        ["/untyped/WayBill_v4/1"] = WayBill,
     };
 
     private LoopbackServer _utm;
@@ -117,9 +120,14 @@ public sealed class Agent : IAsyncDisposable
         return agent;
     }
 
+    public int MonitoringStatus { get; set; } = StatusCodes.Status200OK;
+
     public void StartMonitoring() =>
         _monitoring = new LoopbackServer(async context =>
-            Received.Enqueue(await new StreamReader(context.Request.Body).ReadToEndAsync()), MonitoringPort);
+        {
+            Received.Enqueue(await new StreamReader(context.Request.Body).ReadToEndAsync());
+            context.Response.StatusCode = MonitoringStatus;
+        }, MonitoringPort);
 
     private async Task AnswerAsUtm(HttpContext context)
     {
@@ -136,13 +144,15 @@ public sealed class Agent : IAsyncDisposable
         }
         else if (Documents.TryGetValue(request.Path, out var document))
         {
-            context.Response.ContentType = "application/xml";
+            if (!request.Path.StartsWithSegments("/untyped")) { context.Response.ContentType = "application/xml"; }
             context.Response.Headers["X-Utm"] = "answered";
             answer = document;
         }
         else
         {
             context.Response.StatusCode = StatusCodes.Status404NotFound;
+            context.Response.ContentType = "application/xml";
+            answer = NotFound;
         }
         var bytes = Encoding.UTF8.GetBytes(answer);
         if (!request.Path.StartsWithSegments("/chunked")) { context.Response.ContentLength = bytes.Length; }

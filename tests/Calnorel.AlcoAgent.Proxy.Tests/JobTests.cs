@@ -65,6 +65,7 @@ public class JobTests
     [Theory]
     [InlineData("inactive", "/opt/out/WayBill_v4/1", HttpStatusCode.OK)]
     [InlineData("active", "/opt/out/WayBill_v4", HttpStatusCode.OK)]
+    [InlineData("active", "/untyped/WayBill_v4/1", HttpStatusCode.OK)]
     [InlineData("active", "/opt/out/WayBill_v4/9", HttpStatusCode.NotFound)]
     public async Task NotRecognised_PassesThrough_AndQueuesNothing(string filter, string path, HttpStatusCode status)
     {
@@ -73,7 +74,7 @@ public class JobTests
         var answer = await agent.Client.GetAsync(path);
 
         Assert.Equal(status, answer.StatusCode);
-        Assert.Equal(status == HttpStatusCode.OK ? Agent.WayBill : "", await answer.Content.ReadAsStringAsync());
+        Assert.Equal(status == HttpStatusCode.OK ? Agent.WayBill : Agent.NotFound, await answer.Content.ReadAsStringAsync());
         Assert.Empty(agent.Rows());
     }
 

@@ -41,7 +41,7 @@ public class RuleTests
         var repository = scope.ServiceProvider.GetRequiredService<IDocumentQueueRepository>();
         var type = new DocumentTypeInfo("application/xml", "WayBill_v4", true);
         Task Enqueue(string id) => queue.EnqueueAsync(new MemoryStream(Encoding.UTF8.GetBytes(id)), type,
-            new DocumentDetectionResult { id = id, date = "2026-12-01", wbregid = "TTN-" + id });
+            new DocumentDetectionResult { id = id, date = "2026-12-01", wbregid = "TTN-1" });
 
         await Enqueue("A");
         await Enqueue("B");
@@ -68,21 +68,32 @@ public class RuleTests
     [Fact]
     public async Task FailedSend_KeepsDocumentQueued_UntilNextSignal()
     {
-        var exceptionFile = Agent.LogFile("Exception.txt");
-        var before = File.Exists(exceptionFile) ? File.ReadAllText(exceptionFile).Length : 0;
         await using var agent = await Agent.StartAsync(monitoringUp: false);
+        var signal = agent.Host.Services.GetRequiredService<IDocumentQueueWatcherSignal>();
 
         await agent.Client.GetStringAsync("/opt/out/WayBill_v4/1");
-
-        Assert.True(await Agent.WaitFor(() =>
-            File.Exists(exceptionFile) && File.ReadAllText(exceptionFile)[before..].Contains($"127.0.0.1:{agent.MonitoringPort}")));
+        Assert.True(await ExceptionLogged($"127.0.0.1:{agent.MonitoringPort}")); // server down
         Assert.NotEqual(200, agent.Rows().Single().ServerResponse);
 
+        agent.MonitoringStatus = 500;
         agent.StartMonitoring();
-        agent.Host.Services.GetRequiredService<IDocumentQueueWatcherSignal>().Set();
-        Assert.True(await Agent.WaitFor(() => agent.Received.Contains(Agent.WayBill)));
+        signal.Set();
+        Assert.True(await ExceptionLogged("500 (Internal Server Error)"));
+        Assert.NotEqual(200, agent.Rows().Single().ServerResponse);
+
+        agent.MonitoringStatus = 200;
+        signal.Set();
         Assert.True(await Agent.WaitFor(() => agent.Rows().Single().ServerResponse == 200));
+        Assert.Equal(new[] { Agent.WayBill, Agent.WayBill }, agent.Received);
     }
+
+    // Read as the test class is created, before the test's agent starts.
+    private readonly int _exceptionLogStart = ExceptionLog().Length;
+
+    private static string ExceptionLog() =>
+        File.Exists(Agent.LogFile("Exception.txt")) ? File.ReadAllText(Agent.LogFile("Exception.txt")) : "";
+
+    private Task<bool> ExceptionLogged(string text) => Agent.WaitFor(() => ExceptionLog()[_exceptionLogStart..].Contains(text));
 
     [Fact]
     public async Task Headers_ChunkedAnswerNotCopied_RequestHeadersSplitBetweenMessageAndContent()
