@@ -31,7 +31,7 @@ app.Run(async context =>
     if (request.Method == HttpMethods.Post)
     {
         Directory.CreateDirectory(path);
-        var number = Directory.GetFiles(path).Length + 1;
+        var number = 1;
         while (File.Exists(Path.Combine(path, number.ToString()))) { number++; }
         await using (var file = File.Create(Path.Combine(path, number.ToString()))) { await request.Body.CopyToAsync(file); }
         var stored = $"{request.Path.Value.TrimEnd('/')}/{number}";
