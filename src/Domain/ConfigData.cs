@@ -119,9 +119,9 @@ namespace Calnorel.AlcoAgent.Proxy.Domain
                         List<Char> chars = new List<Char>();
                         String s = String.Empty;
                         int tabCount = 0;
-                        // Runs one step past the end so the final token is flushed; a run of
-                        // whitespace splits only once, e.g. "AddPattern  DocType=A  x=y" gives
-                        // "AddPattern", "DocType=A", "x=y".
+                        // Runs one step past the end so the final token, if any, is flushed; a
+                        // run of whitespace splits only once, e.g. "AddPattern  DocType=A  x=y "
+                        // gives "AddPattern", "DocType=A", "x=y".
                         for (int i = 0; i <= str.Length; ++i)
                         {
                             if (i != str.Length)
@@ -145,7 +145,7 @@ namespace Calnorel.AlcoAgent.Proxy.Domain
                                     continue;
                                 }
                             }
-                            else
+                            else if (chars.Count > 0)
                             {
                                 s = new string(chars.ToArray());
                                 rawParameters.Add(s);
@@ -192,19 +192,18 @@ namespace Calnorel.AlcoAgent.Proxy.Domain
                     else if (str.Contains("StoragePeriod="))
                     {
                         int target = str.IndexOf("StoragePeriod=");
-                        // 14 is the length of "StoragePeriod="; exactly two characters follow, so
-                        // "StoragePeriod=7" throws and "StoragePeriod=120" reads 12.
+                        // 14 is the length of "StoragePeriod="; the rest of the line is the value.
                         target += 14;
-                        int length = 2;
+                        int length = str.Length - target;
                         String s = str.Substring(target, length);
                         storagePeriod = int.Parse(s);
                     }
                     else if (str.Contains("LogPeriod="))
                     {
                         int target = str.IndexOf("LogPeriod=");
-                        // 10 is the length of "LogPeriod="; the same two-character rule applies.
+                        // 10 is the length of "LogPeriod="; the rest of the line is the value.
                         target += 10;
-                        int length = 2;
+                        int length = str.Length - target;
                         String s = str.Substring(target, length);
                         logPeriod = int.Parse(s);
                     }

@@ -107,7 +107,7 @@ namespace Calnorel.AlcoAgent.Proxy.Services
 
         private async Task<string> RecogByContentUniveral(Stream contentStream, string XMLpattern, string documentType, string fileName)
         {
-            var value = string.Empty;
+            string value = null;
             var count = 0;
             // Each call parses the stream from the start, and the finally block rewinds it, so the
             // stream must be seekable.
@@ -117,10 +117,9 @@ namespace Calnorel.AlcoAgent.Proxy.Services
                 while (await reader.ReadAsync())
                 {
                     // Only the first element that matches is read; the loop then just drains the
-                    // rest of the document.
-                    if (count < 1)
+                    // rest of the document. Without a matching element the value stays null.
+                    if (count < 1 && reader.ReadToFollowing(XMLpattern))
                     {
-                        reader.ReadToFollowing(XMLpattern);
                         await reader.ReadAsync();
                         value = reader.Value;
                     }

@@ -40,18 +40,18 @@ namespace Calnorel.AlcoAgent.Proxy.Services
             // Disposing the content also disposes the queued file stream.
             using var content = new StreamContent(stream);
 
-            var responseMessage = await _httpClient.PostAsync(builder.ToString(), content, cancellationToken);
+            using var responseMessage = await _httpClient.PostAsync(builder.ToString(), content, cancellationToken);
             await _logService.WriteLogAsync(this, "Документ отправлен на BaseAddress : " + url);
             if (responseMessage.IsSuccessStatusCode)
             {
-                await _logService.WriteResponseLogAsync(this, $"Ответ:Headers : {responseMessage.Headers} / Ответ:Content : {responseMessage.Content}");
+                await _logService.WriteResponseLogAsync(this, $"Ответ:Headers : {responseMessage.Headers} / Ответ:Content : {await responseMessage.Content.ReadAsStringAsync(cancellationToken)}");
                 // The response is recorded only on success, and non-success codes then throw so
                 // that the caller keeps the document queued.
                 await _repository.UpdateServerResponse(document);
             }
             else
             {
-                await _logService.WriteResponseLogAsync(this, $" StatusCode: {responseMessage.StatusCode} / Ответ:Headers : {responseMessage.Headers} / Ответ:Content : {responseMessage.Content}");
+                await _logService.WriteResponseLogAsync(this, $" StatusCode: {responseMessage.StatusCode} / Ответ:Headers : {responseMessage.Headers} / Ответ:Content : {await responseMessage.Content.ReadAsStringAsync(cancellationToken)}");
             }
 
             responseMessage.EnsureSuccessStatusCode();

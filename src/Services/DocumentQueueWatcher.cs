@@ -51,9 +51,18 @@ internal class DocumentQueueWatcher : IDocumentQueueWatcher
 
         {
             isStarted = true;
-            // Cleaning is awaited before the send loop starts. StartCleaningTask clears the flag
-            // again, so it runs on each WatchAsync call.
-            await StartCleaningTask(_logCleaningService, _storageService);
+            // Cleaning is awaited before the send loop starts; if it fails, the loop starts all the
+            // same. StartCleaningTask clears the flag again when it succeeds, so it runs on each
+            // WatchAsync call.
+            try
+            {
+                await StartCleaningTask(_logCleaningService, _storageService);
+            }
+            catch (Exception e)
+            {
+                await _logService.WriteExceptionAsync(this, "Exception сработал при очистке : " + "Message: " + e.Message +
+                " StackTrace: " + e.StackTrace);
+            }
         }
         _logger.LogInformation("DocumentQueueWatcher is waiting for a signal");
         // Wait blocks a thread, so the loop runs on the thread pool.

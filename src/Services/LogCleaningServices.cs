@@ -53,21 +53,24 @@ public class LogCleaningServices
     // Метод DeleteAllLines Удаляет строки по текущему времени минус срок хранения логов
     public async Task DeleteAllLines(DateTime currentTime)
     {
-        // The file is emptied before the kept lines are rewritten. If parsing throws part way, the
-        // file stays empty.
+        // The file is emptied before the kept lines are rewritten.
         string[] lines = await File.ReadAllLinesAsync(currentPath);
         await File.WriteAllTextAsync(currentPath, string.Empty);
 
         List<string> toWriteLines = new List<string>();
+        bool keep = true;
         foreach (string line in lines)
         {
             string datelog = line.Split('/')[0]; // получаем дату из файла 
             string datelog1 = datelog.Trim(); // очищаем от пробелов пр. функции
-            // Every line must begin with the stamp written by LogService.WriteAsync, or ParseExact
-            // throws FormatException.
-            DateTime dateLogCurrent = DateTime.ParseExact(datelog1, "yyyy-MM-dd-HH-mm-ss", CultureInfo.InvariantCulture);  //десериализуем в DATETIME
-            // With LogPeriod 7, a line is kept only if stamped after midnight seven days back.
-            if (dateLogCurrent > currentTime.AddDays(-storagesData.LogPeriod))
+            // A line without the stamp written by LogService.WriteAsync, such as the rest of a
+            // message with a newline, is kept or dropped with the stamped line above it.
+            if (DateTime.TryParseExact(datelog1, "yyyy-MM-dd-HH-mm-ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dateLogCurrent))  //десериализуем в DATETIME
+            {
+                // With LogPeriod 7, a line is kept only if stamped after midnight seven days back.
+                keep = dateLogCurrent > currentTime.AddDays(-storagesData.LogPeriod);
+            }
+            if (keep)
             {
                 toWriteLines.Add(line);
             }

@@ -89,8 +89,8 @@ public class LogService
     }
 
     /// <summary>
-    /// This writes the message to Log.txt without a date stamp, a format DeleteAllLines cannot
-    /// parse.
+    /// This writes the message to Log.txt without a date stamp; DeleteAllLines keeps or drops such a
+    /// line with the stamped line above it.
     /// </summary>
     public void WriteLog(string message)
     {

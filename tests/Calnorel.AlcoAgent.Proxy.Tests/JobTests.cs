@@ -121,7 +121,8 @@ public class JobTests
         var stamp = "yyyy-MM-dd-HH-mm-ss";
         var oldLine = $"{now.AddDays(-10).ToString(stamp)} / класс Test / old line";
         var newLine = $"{now.AddDays(-3).ToString(stamp)} / класс Test / new line";
-        File.AppendAllLines(Agent.LogFile("Log.txt"), new[] { oldLine, newLine });
+        // A line without the stamp goes with the stamped line above it.
+        File.AppendAllLines(Agent.LogFile("Log.txt"), new[] { oldLine, "old line, continued", newLine, "new line, continued" });
 
         await using var agent = await Agent.StartAsync(beforeStart: agent =>
         {
@@ -142,6 +143,7 @@ public class JobTests
         Assert.Equal("new", agent.Rows().Single().FileName);
         Assert.True(await Agent.WaitFor(() => Directory.GetFiles(agent.DocumentFolder).Select(Path.GetFileName).SequenceEqual(new[] { "new" })));
         Assert.True(await Agent.WaitFor(() =>
-            File.ReadAllLines(Agent.LogFile("Log.txt")) is var lines && lines.Contains(newLine) && !lines.Contains(oldLine)));
+            File.ReadAllLines(Agent.LogFile("Log.txt")) is var lines && lines.Contains(newLine) && lines.Contains("new line, continued")
+            && !lines.Contains(oldLine) && !lines.Contains("old line, continued")));
     }
 }

@@ -30,6 +30,25 @@ public class RuleTests
         result = await detector.DetectTypeAsync(new Uri("http://127.0.0.1/opt/out/FORM2REGINFO/6"), regInfo);
         Assert.Equal(("FORM2REGINFO", (string)null, (string)null, "TTN-1"), (result.EgaisDocumentType, result.id, result.date, result.wbregid));
         Assert.Equal(0, regInfo.Position);
+
+        // A document of a configured type without any of its pattern's elements is not recognised.
+        using var empty = new MemoryStream(Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?><ns:Documents xmlns:ns=\"urn:ns\"/>"));
+        Assert.Null(await detector.DetectTypeAsync(new Uri("http://127.0.0.1/opt/out/WayBill_v4/7"), empty));
+    }
+
+    [Fact]
+    public void ConfigData_ReadsPeriodsOfAnyLength_AndPatternLineEndingInWhitespace()
+    {
+        // The path ConfigData reads; on Linux a file of its own, named "\Config.ini".
+        File.WriteAllLines(AppContext.BaseDirectory + "\\Config.ini",
+            new[] { "StoragePeriod=7", "LogPeriod=120", "AddPattern DocType=WayBill_v4 id=wb:NUMBER " });
+
+        Domain.ConfigData.GetDataFromConfig();
+
+        Assert.Equal((7, 120), (Domain.ConfigData.storagePeriod, Domain.ConfigData.logPeriod));
+        var pattern = Domain.ConfigData.documentPatterns.Last();
+        Assert.Equal(("WayBill_v4", "id", "wb:NUMBER"),
+            (pattern.DocumentType, pattern.databaseParameterList.Single(), pattern.xmlParameterList.Single()));
     }
 
     [Fact]
