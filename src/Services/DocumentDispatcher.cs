@@ -42,16 +42,17 @@ namespace Calnorel.AlcoAgent.Proxy.Services
 
             using var responseMessage = await _httpClient.PostAsync(builder.ToString(), content, cancellationToken);
             await _logService.WriteLogAsync(this, "Документ отправлен на BaseAddress : " + url);
+            var responseContent = await responseMessage.Content.ReadAsStringAsync(cancellationToken);
             if (responseMessage.IsSuccessStatusCode)
             {
-                await _logService.WriteResponseLogAsync(this, $"Ответ:Headers : {responseMessage.Headers} / Ответ:Content : {await responseMessage.Content.ReadAsStringAsync(cancellationToken)}");
+                await _logService.WriteResponseLogAsync(this, $"Ответ:Headers : {responseMessage.Headers} / Ответ:Content : {responseContent}");
                 // The response is recorded only on success, and non-success codes then throw so
                 // that the caller keeps the document queued.
                 await _repository.UpdateServerResponse(document);
             }
             else
             {
-                await _logService.WriteResponseLogAsync(this, $" StatusCode: {responseMessage.StatusCode} / Ответ:Headers : {responseMessage.Headers} / Ответ:Content : {await responseMessage.Content.ReadAsStringAsync(cancellationToken)}");
+                await _logService.WriteResponseLogAsync(this, $" StatusCode: {responseMessage.StatusCode} / Ответ:Headers : {responseMessage.Headers} / Ответ:Content : {responseContent}");
             }
 
             responseMessage.EnsureSuccessStatusCode();

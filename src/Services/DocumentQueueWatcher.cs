@@ -60,7 +60,7 @@ internal class DocumentQueueWatcher : IDocumentQueueWatcher
             }
             catch (Exception e)
             {
-                await _logService.WriteExceptionAsync(this, "Exception сработал при очистке : " + "Message: " + e.Message +
+                await _logService.WriteExceptionAsync(this, "Exception сработал при очистке : Message: " + e.Message +
                 " StackTrace: " + e.StackTrace);
             }
         }
