@@ -29,7 +29,7 @@ namespace Calnorel.AlcoAgent.Proxy.Extensions
                 .Select(header => (name: header.Key, values: header.Value.ToArray())).SkipTransferEncodingChunked();
 
             foreach (var (name, values) in httpResponseHeaders)
-                response.Headers.Add(name, new Microsoft.Extensions.Primitives.StringValues(values.ToArray()));
+                response.Headers.Add(name, new Microsoft.Extensions.Primitives.StringValues(values));
 
             response.StatusCode = (int)responseMessage.StatusCode;
         }

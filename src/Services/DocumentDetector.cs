@@ -39,8 +39,7 @@ namespace Calnorel.AlcoAgent.Proxy.Services
             if (generalData.filter == Status.active)
             {
                 await _logService.WriteAllUrlsAsync(this, $"Url : {uri}");
-                var result = await TryGetDocumentTypeByUrl(uri, contentStream);
-                return result ?? null;
+                return await TryGetDocumentTypeByUrl(uri, contentStream);
             }
             return null;
         }
@@ -130,7 +129,7 @@ namespace Calnorel.AlcoAgent.Proxy.Services
             {
                 contentStream.Seek(0, SeekOrigin.Begin);
             }
-            await _logService.WriteRecByContentAsync(this, $" тип документа : {documentType} /  паттерн {XMLpattern} распознан / значение параметра : {value} / filename : {fileName}"); ;
+            await _logService.WriteRecByContentAsync(this, $" тип документа : {documentType} /  паттерн {XMLpattern} распознан / значение параметра : {value} / filename : {fileName}");
             return value;
         }
     }

@@ -42,9 +42,9 @@ public class DocumentQueueRepository : IDocumentQueueRepository
     // Метод RemoveAsync удаляет запись о документе по имени из базы 
     public async Task RemoveAsync(string fileName)
     {
-        // Rows are deleted only when delete_base_records equals Status value 1; otherwise the row
-        // stays and only a log line is written.
-        if (generalData.delete_base_records == (Status)1)
+        // Rows are deleted only when delete_base_records is active; otherwise the row stays and
+        // only a log line is written.
+        if (generalData.delete_base_records == Status.active)
         {
             // SingleAsync throws if no row, or more than one row, has this file name.
             var item = await _agentDataContext.QueuedDocuments
@@ -72,7 +72,7 @@ public class DocumentQueueRepository : IDocumentQueueRepository
             .Where(c => c.ServerResponse != 200)
             .FirstOrDefaultAsync(cancellationToken);
 
-        await _logService.WriteLogAsync(this, ""); ;
+        await _logService.WriteLogAsync(this, "");
         return item;
     }
 

@@ -77,8 +77,8 @@ public class FileStorage : IFileStorage
     // Метод DeleteAsync удаляет файл из папки
     public async Task DeleteAsync(string fileName)
     {
-        // Files are deleted only when delete_request_files equals Status value 1.
-        if (generalData.delete_request_files == (Status)1)
+        // Files are deleted only when delete_request_files is active.
+        if (generalData.delete_request_files == Status.active)
         {
             // Only the name part is kept, so either a full path or a bare name resolves into the
             // storage folder.
