@@ -13,8 +13,8 @@ namespace Calnorel.AlcoAgent.Proxy.Controllers
         public System.Version GetVersion()
         {
             // Uses the file version of this assembly, not the assembly version.
-            Assembly exam = Assembly.GetExecutingAssembly();
-            FileVersionInfo info = FileVersionInfo.GetVersionInfo(exam.Location);
+            Assembly assembly = Assembly.GetExecutingAssembly();
+            FileVersionInfo info = FileVersionInfo.GetVersionInfo(assembly.Location);
 
             // Version.Parse throws if the file version is missing or not numeric.
             return System.Version.Parse(info.FileVersion);

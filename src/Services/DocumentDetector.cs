@@ -76,7 +76,7 @@ namespace Calnorel.AlcoAgent.Proxy.Services
                     {
                         var databaseParameter = docPatternData.databaseParameterList[j];
 
-                        var valueRecog = await RecogByContentUniveral(stream, docPatternData.xmlParameterList[j], documentType, fileName);
+                        var valueRecog = await RecogByContentUniversal(stream, docPatternData.xmlParameterList[j], documentType, fileName);
 
                         // The value is written into the result property whose name matches exactly
                         // (case-sensitive) and must be a string.
@@ -104,7 +104,7 @@ namespace Calnorel.AlcoAgent.Proxy.Services
             return null;
         }
 
-        private async Task<string> RecogByContentUniveral(Stream contentStream, string XMLpattern, string documentType, string fileName)
+        private async Task<string> RecogByContentUniversal(Stream contentStream, string XMLpattern, string documentType, string fileName)
         {
             string value = null;
             var count = 0;

@@ -78,11 +78,8 @@ public class DocumentQueueRepository : IDocumentQueueRepository
 
     public async Task<List<QueuedDocument>?> GetAll()
     {
-        var item = await _agentDataContext.QueuedDocuments
+        return await _agentDataContext.QueuedDocuments
             .ToListAsync();
-         return item;
-       
-        
     }
 
     /// <summary>
@@ -92,31 +89,31 @@ public class DocumentQueueRepository : IDocumentQueueRepository
     /// </summary>
     public async Task<bool> IsRecordAlreadyExist(QueuedDocument document)
     {
-        var item = await _agentDataContext.QueuedDocuments
+        var items = await _agentDataContext.QueuedDocuments
             .ToListAsync();
 
        if(!string.IsNullOrEmpty(document.WBRegId))
         {
-            item = item.Where(c => c.WBRegId == document.WBRegId)
+            items = items.Where(c => c.WBRegId == document.WBRegId)
                         .ToList();
         }
        if (!string.IsNullOrEmpty(document.Date))
         {
-            item = item.Where(c => c.Date == document.Date)
+            items = items.Where(c => c.Date == document.Date)
                         .ToList();
         }
        // The ID filter is skipped on an empty list, since the result is false either way.
-       if (item.Any() && !string.IsNullOrEmpty(document.ID))
+       if (items.Any() && !string.IsNullOrEmpty(document.ID))
         {
-            item = item.Where(c => c.ID == document.ID)
+            items = items.Where(c => c.ID == document.ID)
                         .ToList();
         }
-       if (item.Any())
+       if (items.Any())
         {
-            item = item.Where(c => c.ServerResponse == 200)
+            items = items.Where(c => c.ServerResponse == 200)
                         .ToList();
         }
-        return item.Any();
+        return items.Any();
     }
 
     // Метод UpdateServerResponse обновляет код ответа сервера в БД
