@@ -41,14 +41,11 @@ namespace Calnorel.AlcoAgent.Proxy.Domain
                 }
                 else
                 {
-                    String chars = "#";
-                    int indexChar = 0;
-                    indexChar = str.IndexOf(chars);
+                    int indexChar = str.IndexOf("#");
                     String afterParsingString = str.Remove(indexChar);
                     if (!String.IsNullOrEmpty(afterParsingString))
                     {
-                        String afterParsingStringTrim = afterParsingString.Trim();
-                        rawConfig.Add(afterParsingStringTrim);
+                        rawConfig.Add(afterParsingString.Trim());
                     }
                 }
             }
@@ -117,8 +114,7 @@ namespace Calnorel.AlcoAgent.Proxy.Domain
 
                         List<String> rawParameters = new List<String>();
                         List<Char> chars = new List<Char>();
-                        String s = String.Empty;
-                        int tabCount = 0;
+                        int whitespaceCount = 0;
                         // Runs one step past the end so the final token, if any, is flushed; a
                         // run of whitespace splits only once, e.g. "AddPattern  DocType=A  x=y "
                         // gives "AddPattern", "DocType=A", "x=y".
@@ -128,37 +124,30 @@ namespace Calnorel.AlcoAgent.Proxy.Domain
                             {
                                 if (!Char.IsWhiteSpace(str[i]))
                                 {
-                                    tabCount = 0;
+                                    whitespaceCount = 0;
                                     chars.Add(str[i]);
 
                                 }
-                                else if (Char.IsWhiteSpace(str[i]) && tabCount == 0)
+                                else if (Char.IsWhiteSpace(str[i]) && whitespaceCount == 0)
                                 {
-                                    ++tabCount;
-                                    s = new string(chars.ToArray());
-                                    rawParameters.Add(s);
+                                    ++whitespaceCount;
+                                    rawParameters.Add(new string(chars.ToArray()));
                                     chars.Clear();
-                                    s = String.Empty;
                                 }
-                                else if (Char.IsWhiteSpace(str[i]) && tabCount > 0)
+                                else if (Char.IsWhiteSpace(str[i]) && whitespaceCount > 0)
                                 {
                                     continue;
                                 }
                             }
                             else if (chars.Count > 0)
                             {
-                                s = new string(chars.ToArray());
-                                rawParameters.Add(s);
+                                rawParameters.Add(new string(chars.ToArray()));
                                 chars.Clear();
-                                s = String.Empty;
                             }
                         }
                         // The first token is assumed to be the command word; leading whitespace
                         // would make it an empty token and "AddPattern" would stay in the list.
                         rawParameters.RemoveAt(0); // убираем "AddPattern"
-                        String docType = string.Empty;
-                        String p1 = string.Empty;
-                        String p2 = string.Empty;
                         foreach (String parameter in rawParameters)
                         {
                             // Any token containing "DocType" is taken as the type, and its first
@@ -166,9 +155,7 @@ namespace Calnorel.AlcoAgent.Proxy.Domain
                             if (parameter.Contains("DocType"))
                             {
                                 int start = "DocType=".Length;
-                                String rawDocType = parameter.Substring(start, parameter.Length - start);
-                                docType = rawDocType;
-                                documentPattern.DocumentType = docType;
+                                documentPattern.DocumentType = parameter.Substring(start, parameter.Length - start);
                             }
                             else
                             {
@@ -177,13 +164,9 @@ namespace Calnorel.AlcoAgent.Proxy.Domain
                                 // "x=y" the database name is "x" and the xml name "y", kept at the
                                 // same position in both lists.
                                 int index = parameter.IndexOf("=");
-                                String parameter1 = parameter.Substring(0, index);
-                                p1 = parameter1;
-                                documentPattern.databaseParameterList.Add(p1);
+                                documentPattern.databaseParameterList.Add(parameter.Substring(0, index));
                                 int shift = index + 1;
-                                parameter1 = parameter.Substring(shift, parameter.Length - shift);
-                                p2 = parameter1;
-                                documentPattern.xmlParameterList.Add(p2);
+                                documentPattern.xmlParameterList.Add(parameter.Substring(shift, parameter.Length - shift));
                             }
                         }
                         documentPatterns.Add(documentPattern);
@@ -191,20 +174,20 @@ namespace Calnorel.AlcoAgent.Proxy.Domain
                     }
                     else if (str.Contains("StoragePeriod="))
                     {
-                        int target = str.IndexOf("StoragePeriod=");
+                        int index = str.IndexOf("StoragePeriod=");
                         // 14 is the length of "StoragePeriod="; the rest of the line is the value.
-                        target += 14;
-                        int length = str.Length - target;
-                        String s = str.Substring(target, length);
+                        index += 14;
+                        int length = str.Length - index;
+                        String s = str.Substring(index, length);
                         storagePeriod = int.Parse(s);
                     }
                     else if (str.Contains("LogPeriod="))
                     {
-                        int target = str.IndexOf("LogPeriod=");
+                        int index = str.IndexOf("LogPeriod=");
                         // 10 is the length of "LogPeriod="; the rest of the line is the value.
-                        target += 10;
-                        int length = str.Length - target;
-                        String s = str.Substring(target, length);
+                        index += 10;
+                        int length = str.Length - index;
+                        String s = str.Substring(index, length);
                         logPeriod = int.Parse(s);
                     }
                     else if (str.Contains("temporary_files_fullpath"))
@@ -235,8 +218,8 @@ namespace Calnorel.AlcoAgent.Proxy.Domain
                     }
                     else if (str.Contains("BaseAddress") && str.Contains("localhost"))
                     {
-                        String[] spStr = str.Split(' ');
-                        foreach (String target in spStr)
+                        String[] words = str.Split(' ');
+                        foreach (String target in words)
                         {
                             if (target.Contains("BaseAddress"))
                             {

@@ -21,12 +21,11 @@ public class LogCleaningServices
     public async Task<List<string>> GetAllStrings()
     {
         List<string> resultList = new List<string>();
-        int counter = 0;
         // Text from '#' onward is dropped and the rest trimmed. For example, "a # b" gives "a". A
         // line starting with '#' is skipped. Lines without '#' are kept untrimmed.
-        string[] arrayList = await File.ReadAllLinesAsync(currentPath);
+        string[] lines = await File.ReadAllLinesAsync(currentPath);
 
-        foreach (var item in arrayList)
+        foreach (var item in lines)
         {
             if (!item.Contains("#"))
             {
@@ -34,18 +33,14 @@ public class LogCleaningServices
             }
             else
             {
-                string strLooked = "#";
-                int po = 0;
-                po = item.IndexOf(strLooked);
-                string result = item.Remove(po);
+                int index = item.IndexOf("#");
+                string result = item.Remove(index);
 
                 if (!string.IsNullOrEmpty(result))
                 {
-                    string result1 = result.Trim();
-                    resultList.Add(result1);
+                    resultList.Add(result.Trim());
                 }
             }
-            counter++;
         }
         return resultList;
     }
