@@ -11,7 +11,7 @@ using System.Xml;
 
 namespace Calnorel.AlcoAgent.Proxy.Services
 {
-    public class DocumentDetector : Calnorel.AlcoAgent.Proxy.Contracts.DocumentDetection.IDocumentDetector
+    public class DocumentDetector : IDocumentDetector
     {
         private readonly IFileStorage _fileStorage;
         private readonly LogService _logService;
